@@ -4,6 +4,7 @@ using System.Collections;
 using System.IO;
 using GameCommon;
 using GameCommon.Aptitude;
+using GameMetricsApi;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using BestHTTP;
 using UnityEngine;
 using UnityEngine.Events;
+using Ping = UnityEngine.Ping;
 
 namespace GameCommon
 {
@@ -18,7 +19,12 @@ namespace GameCommon
 	/// </summary>
 	public class ConnectivityChecker : MonoBehaviour
 	{
-		private const string CAPTIVE_PORTAL_TEST_URI = "https://studio.example/";
+		/// <summary>
+		/// Hosts the checks target; settings so runs and tests can point them elsewhere.
+		/// </summary>
+		public static string CAPTIVE_PORTAL_TEST_URI = "https://studio.example/";
+		public static string DNS_TEST_HOST = "google.co.uk";
+		public static string[] PING_TEST_HOSTS = { "8.8.8.8", "google.co.uk", "metrics.studio.example" };
 		private const float TIMEOUT = 5f;
 		private const float POLL_INTERVAL = 0.1f; // Granularity of polling for control flow checking, *NOT* network requests
 
@@ -41,13 +47,14 @@ namespace GameCommon
 		private IEnumerator CheckRoutine()
 		{
 			// Run checks that don't end in post requests in parallel
-			var parallelChecks = CoroutineUtils.WhileAny(new Coroutine[] {
+			var checks = new List<Coroutine> {
 				StartCoroutine(CheckConnectionType()),
-				StartCoroutine(DnsResolutionCheck("google.co.uk")),
-				StartCoroutine(PingCheck("8.8.8.8")),
-				StartCoroutine(PingCheck("google.co.uk")),
-				StartCoroutine(PingCheck("metrics.studio.example")),
-			});
+				StartCoroutine(DnsResolutionCheck(DNS_TEST_HOST)),
+			};
+			foreach (string host in PING_TEST_HOSTS) {
+				checks.Add(StartCoroutine(PingCheck(host)));
+			}
+			var parallelChecks = CoroutineUtils.WhileAny(checks.ToArray());
 			// Stepping the combined iterator here keeps this routine waiting on it, so the captive
 			// portal check starts only afterwards.
 			while (parallelChecks.MoveNext()) {
@@ -94,7 +101,7 @@ namespace GameCommon
 			while (itr.MoveNext()) yield return itr.Current;
 			if (dnsInfo.status == DNSResult.DoneOk) {
 				// Only the first resolved address is pinged.
-				var ping = new Ping(dnsInfo.ips[0].ToString());
+				var ping = new UnityEngine.Ping(dnsInfo.ips[0].ToString());
 				var timedOut = false;
 				while (!ping.isDone && !timedOut) {
 					yield return new WaitForSeconds(POLL_INTERVAL);
