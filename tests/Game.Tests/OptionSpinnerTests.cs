@@ -69,12 +69,10 @@ namespace Game.Tests {
 
 		[Fact]
 		public void OptionEditsShowOnRefreshWhichSelectsTheFirst() {
-			spinner.selectedIndex = 2;
 			spinner.optionDefs.Add(new OptionSpinner.OptionDef { label = "D", value = "d" });
-			spinner.NextOption();
-			Assert.Equal("a", spinner.selectedValue);
+			spinner.PreviousOption();
+			Assert.Equal("c", spinner.selectedValue);
 
-			spinner.selectedIndex = 1;
 			spinner.RefreshOptions();
 			Assert.Equal("a", spinner.selectedValue);
 			spinner.PreviousOption();

@@ -83,7 +83,7 @@ namespace Game.Tests {
 		[InlineData(403, ErrorReportFailure.REJECTED)]
 		[InlineData(503, ErrorReportFailure.REMOTE_SYSTEM_ERROR)]
 		[InlineData(0, ErrorReportFailure.LOCAL_SYSTEM_ERROR)]
-		public void SendPostsToTheDsnStoreUrlAndReportsFailures(int status, ErrorReportFailure? expected) {
+		public async Task SendPostsToTheDsnStoreUrlAndReportsFailures(int status, ErrorReportFailure? expected) {
 			int port = FreePort();
 			var client = new SentryClient($"http://pub:sec@127.0.0.1:{port}/sub/42");
 			var report = client.Build("boom", null);
@@ -108,7 +108,7 @@ namespace Game.Tests {
 
 			Assert.Equal(expected, failure);
 			if (received != null) {
-				var (url, auth, body) = received.Result;
+				var (url, auth, body) = await received;
 				Assert.StartsWith("/sub/", url);
 				Assert.EndsWith("/api/42/store/", url);
 				Assert.Contains("sentry_key=pub,", auth);
