@@ -144,11 +144,13 @@ public static class Program
         {
             EngineHost.RunFrame();
             string now = Screen(), nowLook = Look();
-            if (now != screen || nowLook != look || EngineHost.pendingCount > 0)
+            bool changed = Clockless(now) != Clockless(screen);
+            screen = now;
+            if (changed || nowLook != look || EngineHost.pendingCount > 0)
             {
-                if (now != screen)
+                if (changed)
                 {
-                    foreach (string text in now.Split(Environment.NewLine))
+                    foreach (string text in Clockless(now).Split(Environment.NewLine))
                     {
                         if (!text.StartsWith("[") && !passing.Contains(text))
                         {
@@ -156,7 +158,6 @@ public static class Program
                         }
                     }
                 }
-                screen = now;
                 look = nowLook;
                 quietSince = Time.time;
             }
@@ -166,8 +167,8 @@ public static class Program
             }
         }
         // texts shown and gone again while the game ran
-        List<string> kept = new List<string>(first.Split(Environment.NewLine));
-        kept.AddRange(screen.Split(Environment.NewLine));
+        List<string> kept = new List<string>(Clockless(first).Split(Environment.NewLine));
+        kept.AddRange(Clockless(screen).Split(Environment.NewLine));
         StringBuilder printed = new StringBuilder();
         foreach (string text in passing)
         {
@@ -181,6 +182,12 @@ public static class Program
         printed.Append(screen);
         Console.Write(printed);
         return printed.ToString();
+    }
+
+    /// <summary>The screen with mm:ss clocks masked: a countdown ticking alone is not activity.</summary>
+    static string Clockless(string screen)
+    {
+        return System.Text.RegularExpressions.Regex.Replace(screen, @"\b\d\d:\d\d\b", "mm:ss");
     }
 
     /// <summary>What fades change (CanvasGroup and Graphic alphas), so a fade counts as activity.</summary>

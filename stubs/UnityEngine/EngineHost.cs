@@ -24,6 +24,8 @@ namespace UnityEngine {
 		internal static string activeScene = string.Empty;
 		private static long ticks;
 		private static int pending;
+		/// <summary>Counts the game's own System.Net.Dns look-ups as pending.</summary>
+		internal static readonly DnsLookups dnsLookups = new DnsLookups();
 		private static readonly Dictionary<string, Action> loaders = new Dictionary<string, Action>();
 		private static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
 		private static readonly List<KeyValuePair<string, LoadSceneMode>> sceneLoads = new List<KeyValuePair<string, LoadSceneMode>>();

@@ -108,7 +108,7 @@ namespace UnityEngine {
 			return found.ToArray();
 		}
 
-		/// <summary>Depth first over this object and its children; inactive ones only with includeInactive.</summary>
+		/// <summary>Depth first over this object (even when inactive, as the scripts rely on) and its children; inactive children only with includeInactive.</summary>
 		public T GetComponentInChildren<T>(bool includeInactive = false) {
 			T[] all = GetComponentsInChildren<T>(includeInactive);
 			return all.Length > 0 ? all[0] : default(T);
@@ -121,11 +121,12 @@ namespace UnityEngine {
 		}
 
 		private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> found) {
-			if (!includeInactive && !go.activeInHierarchy) return;
 			foreach (Component c in go.components) {
 				if (c is T match) found.Add(match);
 			}
-			foreach (Transform child in go.transform.children) CollectInChildren(child.gameObject, includeInactive, found);
+			foreach (Transform child in go.transform.children) {
+				if (includeInactive || child.gameObject.activeSelf) CollectInChildren(child.gameObject, includeInactive, found);
+			}
 		}
 
 		public T GetComponentInParent<T>() {

@@ -18,7 +18,8 @@ namespace Game.Tests {
 		public readonly string dataDir;
 		/// <summary>Every message the game logged, errors prefixed "error: ".</summary>
 		public readonly List<string> logs = new List<string>();
-		private readonly Process process;
+		private readonly ProcessStartInfo start;
+		private Process process;
 
 		public TestServer(params string[] serverArgs) {
 			var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -29,7 +30,7 @@ namespace Game.Tests {
 			dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dataDir);
 
-			var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+			start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
 			start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "MetricsServer.dll"));
 			start.ArgumentList.Add(port.ToString());
 			start.ArgumentList.Add("--state");
@@ -37,14 +38,14 @@ namespace Game.Tests {
 			foreach (string arg in serverArgs) {
 				start.ArgumentList.Add(arg);
 			}
-			process = Process.Start(start);
-			process.StandardOutput.ReadLine();
+			Restart();
 
 			EngineHost.Reset();
 			Application.persistentDataPath = Path.Combine(dataDir, "game");
 			SCAPI.serverUrl = url;
 			SCAPI.Reset();
 			SessionInfo.instance.Clear();
+			Application.absoluteURL = string.Empty;
 			SCErrorReporter.dsn = "http://public:secret@127.0.0.1:" + port + "/1";
 			ConnectivityChecker.CAPTIVE_PORTAL_TEST_URI = url + "/";
 			ConnectivityChecker.DNS_TEST_HOST = "localhost";
@@ -66,6 +67,26 @@ namespace Game.Tests {
 				printed.Append(Program.Settle());
 			}
 			return printed.ToString();
+		}
+
+		/// <summary>Stops the server process: the game then gets no connection.</summary>
+		public void Kill() {
+			process.Kill();
+			process.WaitForExit();
+		}
+
+		/// <summary>Starts the server (again) on the same port with the same state file.</summary>
+		public void Restart() {
+			process = Process.Start(start);
+			process.StandardOutput.ReadLine();
+		}
+
+		/// <summary>As a new game process would start: engine, SCAPI and SessionInfo fresh; same data folder and server.</summary>
+		public void NewProcess() {
+			EngineHost.Reset();
+			SCAPI.Reset();
+			SessionInfo.instance.Clear();
+			Scenes.RegisterAll();
 		}
 
 		private void OnLog(string condition, string stackTrace, LogType type) {
