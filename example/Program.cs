@@ -190,7 +190,7 @@ public static class Program
         return System.Text.RegularExpressions.Regex.Replace(screen, @"\b\d\d:\d\d\b", "mm:ss");
     }
 
-    /// <summary>What fades change (CanvasGroup and Graphic alphas), so a fade counts as activity.</summary>
+    /// <summary>What fades change (CanvasGroup and Graphic alphas, throbs aside), so a fade counts as activity.</summary>
     static string Look()
     {
         StringBuilder look = new StringBuilder();
@@ -206,7 +206,8 @@ public static class Program
                 look.Append(group.alpha).Append(' ');
             }
             Graphic graphic = go.GetComponent<Graphic>();
-            if (graphic != null && graphic.enabled)
+            // a throbbing graphic pulses for as long as it shows, so it is no activity
+            if (graphic != null && graphic.enabled && go.GetComponent<GameCommon.UIAlphaThrob>() == null)
             {
                 look.Append(graphic.color.a * graphic.canvasRenderer.GetAlpha()).Append(' ');
             }

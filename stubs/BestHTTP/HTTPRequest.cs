@@ -77,9 +77,9 @@ namespace BestHTTP {
 			EngineHost.Post(() => {
 				State = state;
 				if (finalUri != null && finalUri != Uri) RedirectUri = finalUri;
-				EngineHost.EndPending();
 				callback(this, result);
 			});
+			EngineHost.EndPending();
 		}
 	}
 }

@@ -26,8 +26,8 @@ namespace UnityEngine {
 				EngineHost.Post(() => {
 					time = result;
 					isDone = true;
-					EngineHost.EndPending();
 				});
+				EngineHost.EndPending();
 			});
 		}
 	}

@@ -144,8 +144,8 @@ namespace UnityEngine.Networking {
 				responseHeaders = code == 0 ? null : headers;
 				if (downloadHandler != null) downloadHandler.data = body;
 				isDone = true;
-				EngineHost.EndPending();
 			});
+			EngineHost.EndPending();
 		}
 	}
 }
