@@ -113,21 +113,6 @@ public static class AnalysisLevelScene
         return dim;
     }
 
-    /// <summary>An inactive InstructionController with one box per text, each with its continue button.</summary>
-    static InstructionController MakeInstructions(string name, GameObject parent, string buttonName, params string[] texts)
-    {
-        InstructionController instructions = MakeObject(name, parent, false).AddComponent<InstructionController>();
-        instructions.instructionBoxes = new InstructionBox[texts.Length];
-        for (int i = 0; i < texts.Length; i++)
-        {
-            InstructionBox box = MakeObject("Box" + (i + 1), instructions.gameObject, false).AddComponent<InstructionBox>();
-            box.messageText = MakeText("Text", box.gameObject, texts[i]);
-            box.continueButton = MakeButton(buttonName, box.gameObject, buttonName);
-            instructions.instructionBoxes[i] = box;
-        }
-        return instructions;
-    }
-
     /// <summary>A practice question on the placeholder chart; its answer is explained on either platform.</summary>
     static AnalysisExampleQuestion Practice(GameObject parent, Sprite chart, int id, string question, List<string> options, string answer)
     {

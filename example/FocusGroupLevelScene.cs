@@ -51,8 +51,8 @@ public static class FocusGroupLevelScene
         outro.gameObject.SetActive(false);
         controller.outro = outro.gameObject;
 
-        controller.instructionController = MakeInstructions("Instructions", canvas, "Tap");
-        controller.desktopInstructionController = MakeInstructions("DesktopInstructions", canvas, "Click");
+        controller.instructionController = LevelInstructions("Instructions", canvas, "Tap");
+        controller.desktopInstructionController = LevelInstructions("DesktopInstructions", canvas, "Click");
 
         // Help shows this platform's instructions again; answers are blocked until they are dismissed
         Button help = MakeButton("Help", main, "Help");
@@ -84,24 +84,11 @@ public static class FocusGroupLevelScene
     }
 
     /// <summary>An inactive InstructionController with two boxes, each dismissed by its Continue button.</summary>
-    static InstructionController MakeInstructions(string name, GameObject parent, string verb)
+    static InstructionController LevelInstructions(string name, GameObject parent, string verb)
     {
-        GameObject go = MakeObject(name, parent, false);
-        InstructionController controller = go.AddComponent<InstructionController>();
-        string[] texts = {
+        return MakeInstructions(name, parent, "Continue",
             "Each viewer's face appears in the middle. " + verb + " the emotion that best matches their expression.",
-            "The buttons move between faces, so read them each time. There is no time limit. " + verb + " Help to see this again.",
-        };
-        controller.instructionBoxes = new InstructionBox[texts.Length];
-        for (int i = 0; i < texts.Length; i++)
-        {
-            GameObject boxObject = MakeObject("Box" + (i + 1), go, false);
-            InstructionBox box = boxObject.AddComponent<InstructionBox>();
-            box.messageText = MakeText("Message", boxObject, texts[i]);
-            box.continueButton = MakeButton("Continue", boxObject, "Continue");
-            controller.instructionBoxes[i] = box;
-        }
-        return controller;
+            "The buttons move between faces, so read them each time. There is no time limit. " + verb + " Help to see this again.");
     }
 
     static Sprite BlankSprite()

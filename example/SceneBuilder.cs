@@ -131,6 +131,21 @@ public static class SceneBuilder
         return fade;
     }
 
+    /// <summary>An inactive InstructionController with one box per text, each with its continue button.</summary>
+    public static InstructionController MakeInstructions(string name, GameObject parent, string buttonName, params string[] texts)
+    {
+        InstructionController instructions = MakeObject(name, parent, false).AddComponent<InstructionController>();
+        instructions.instructionBoxes = new InstructionBox[texts.Length];
+        for (int i = 0; i < texts.Length; i++)
+        {
+            InstructionBox box = MakeObject("Box" + (i + 1), instructions.gameObject, false).AddComponent<InstructionBox>();
+            box.messageText = MakeText("Text", box.gameObject, texts[i]);
+            box.continueButton = MakeButton(buttonName, box.gameObject, buttonName);
+            instructions.instructionBoxes[i] = box;
+        }
+        return instructions;
+    }
+
     /// <summary>An inactive "LoadingIndicator" object showing "Loading...".</summary>
     public static GameObject MakeLoadingIndicator(GameObject parent)
     {

@@ -64,8 +64,8 @@ public static class StickyNotesLevelScene
         controller.okButton = MakeButton("OK", items, "OK", controller.AnswerConfirmed).gameObject;
 
         // Tutorial: desktop or mobile wording, both run the same actions
-        controller.instructionsController = MakeInstructions("Instructions", canvas, "Tap", tutorial);
-        controller.desktopInstructionsController = MakeInstructions("DesktopInstructions", canvas, "Click", tutorial);
+        controller.instructionsController = LevelInstructions("Instructions", canvas, "Tap", tutorial);
+        controller.desktopInstructionsController = LevelInstructions("DesktopInstructions", canvas, "Click", tutorial);
         tutorial.itemContainer = controller.itemGroup;
         tutorial.itemFadeTime = 0.5f;
         tutorial.correctAnswerButton = controller.answerButtons[ExampleCorrectAnswer].GetComponent<StickyNotesAnswerButton>();
@@ -76,7 +76,7 @@ public static class StickyNotesLevelScene
         tutorial.timerTextFlashColour = Color.yellow;
         tutorial.okButton = controller.okButton;
 
-        InstructionController help = MakeBoxes("HelpInstructions", canvas, new[] {
+        InstructionController help = MakeInstructions("HelpInstructions", canvas, "Next", new[] {
             "Find the note that comes next in the pattern. Choose it, then press OK. Press the answer again to clear it.",
             "The timer shows the time left. Press Next to go back to the question."
         });
@@ -112,10 +112,10 @@ public static class StickyNotesLevelScene
     }
 
     /// <summary>The ten tutorial boxes; the actions change the scene at boxes 5, 6, 9 and 10.</summary>
-    static InstructionController MakeInstructions(string name, GameObject parent, string press, InstructionActions actions)
+    static InstructionController LevelInstructions(string name, GameObject parent, string press, InstructionActions actions)
     {
         string p = press.ToLower();
-        InstructionController controller = MakeBoxes(name, parent, new[] {
+        InstructionController controller = MakeInstructions(name, parent, "Next", new[] {
             "Welcome to Sticky Notes! Each question shows three sticky notes that make a pattern.",
             "Your job is to work out which note comes next in the pattern.",
             "Below the notes are four answers. Only one of them continues the pattern.",
@@ -128,22 +128,6 @@ public static class StickyNotesLevelScene
             "If you need a reminder, " + p + " the help button. " + press + " Next to begin!"
         });
         controller.instructionActions = actions;
-        return controller;
-    }
-
-    /// <summary>An inactive InstructionController with one box per text, each with a "Next" button.</summary>
-    static InstructionController MakeBoxes(string name, GameObject parent, string[] texts)
-    {
-        GameObject go = MakeObject(name, parent, false);
-        InstructionController controller = go.AddComponent<InstructionController>();
-        controller.instructionBoxes = new InstructionBox[texts.Length];
-        for (int i = 0; i < texts.Length; i++)
-        {
-            InstructionBox box = MakeObject("Box" + (i + 1), go, false).AddComponent<InstructionBox>();
-            box.messageText = MakeText("Message", box.gameObject, texts[i]);
-            box.continueButton = MakeButton("Next", box.gameObject, "Next");
-            controller.instructionBoxes[i] = box;
-        }
         return controller;
     }
 }

@@ -67,8 +67,8 @@ public static class TeamTabletLevelScene
 
         controller.midGameDialog = MakeMessageDialog("MidGameDialog", canvas);
         controller.outcomeDialog = MakeMessageDialog("OutcomeDialog", canvas);
-        controller.instructions = MakeInstructions("Instructions", canvas, "Tap");
-        controller.desktopInstructions = MakeInstructions("DesktopInstructions", canvas, "Click");
+        controller.instructions = LevelInstructions("Instructions", canvas, "Tap");
+        controller.desktopInstructions = LevelInstructions("DesktopInstructions", canvas, "Click");
         controller.helpButton = MakeButton("Help", ui.gameObject, "Help", () => controller.StartCoroutine(Help(controller)));
         controller.LevelErrorDialog = MakeMessageDialog("ErrorDialog", canvas);
         controller.loadingIndicator = MakeLoadingIndicator(canvas);
@@ -119,24 +119,12 @@ public static class TeamTabletLevelScene
         return box;
     }
 
-    /// <summary>An inactive InstructionController with its boxes, each with a "Next" button.</summary>
-    static InstructionController MakeInstructions(string name, GameObject parent, string press)
+    /// <summary>The level's two instruction boxes, each with a "Next" button.</summary>
+    static InstructionController LevelInstructions(string name, GameObject parent, string press)
     {
-        GameObject go = MakeObject(name, parent, false);
-        InstructionController controller = go.AddComponent<InstructionController>();
-        string[] texts = {
+        return MakeInstructions(name, parent, "Next",
             "You lead the team launching a new tablet. Each round you and Team Jupiter each set a Low or High retail price at the same time.",
-            "The table shows what each team earns for each pair of prices. " + press + " Low or High, then Confirm. Earn as much profit as you can.",
-        };
-        controller.instructionBoxes = new InstructionBox[texts.Length];
-        for (int i = 0; i < texts.Length; i++)
-        {
-            InstructionBox box = MakeObject("Box" + (i + 1), go, false).AddComponent<InstructionBox>();
-            box.messageText = MakeText("Message", box.gameObject, texts[i]);
-            box.continueButton = MakeButton("Next", box.gameObject, "Next");
-            controller.instructionBoxes[i] = box;
-        }
-        return controller;
+            "The table shows what each team earns for each pair of prices. " + press + " Low or High, then Confirm. Earn as much profit as you can.");
     }
 
     static Sprite MakeSprite(string name)

@@ -59,8 +59,8 @@ public static class TicketMasterLevelScene
         controller.desktopYesKey = KeyCode.Q;
         controller.desktopNoKey = KeyCode.P;
 
-        controller.instructions = MakeInstructions("Instructions", canvas, "Tap Yes", "tap No");
-        controller.desktopInstructions = MakeInstructions("DesktopInstructions", canvas, "Press Q", "press P");
+        controller.instructions = LevelInstructions("Instructions", canvas, "Tap Yes", "tap No");
+        controller.desktopInstructions = LevelInstructions("DesktopInstructions", canvas, "Press Q", "press P");
 
         GameObject dialog = MakeObject("PressKeysDialog", canvas, false);
         MakeText("Message", dialog, "Put your fingers on Q and P, then press both keys together to start.");
@@ -144,22 +144,10 @@ public static class TicketMasterLevelScene
     }
 
     /// <summary>Two boxes: what the level asks, then the answer controls ("Tap Yes"/"tap No" or keys).</summary>
-    private static InstructionController MakeInstructions(string name, GameObject parent, string yes, string no)
+    private static InstructionController LevelInstructions(string name, GameObject parent, string yes, string no)
     {
-        GameObject go = MakeObject(name, parent, false);
-        InstructionController instructions = go.AddComponent<InstructionController>();
-        string[] messages = {
+        return MakeInstructions(name, parent, "Continue",
             "Welcome to the ticket office! Tickets will appear at the top or at the bottom of the counter. Check each one as fast as you can.",
-            string.Format("Top ticket: look at its number. {0} if it is even, {1} if it is odd.\nBottom ticket: look at its picture. {0} for a fruit, {1} for a vegetable.\nWait for the ticket before answering!", yes, no)
-        };
-        instructions.instructionBoxes = new InstructionBox[messages.Length];
-        for (int i = 0; i < messages.Length; i++)
-        {
-            InstructionBox box = MakeObject("InstructionBox" + (i + 1), go, false).AddComponent<InstructionBox>();
-            box.messageText = MakeText("Message", box.gameObject, messages[i]);
-            box.continueButton = MakeButton("Continue", box.gameObject, "Continue");
-            instructions.instructionBoxes[i] = box;
-        }
-        return instructions;
+            string.Format("Top ticket: look at its number. {0} if it is even, {1} if it is odd.\nBottom ticket: look at its picture. {0} for a fruit, {1} for a vegetable.\nWait for the ticket before answering!", yes, no));
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections;
-using GameCommon;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,7 +6,7 @@ using UnityEngine.UI;
 /// Ticket master animations: fades the level panel in and out, shows the trial's item and moves the
 /// correct / incorrect / error feedback onto it.
 /// </summary>
-public class TicketMasterLevelAnimations : MonoBehaviour, ITicketMasterLevelAnimations {
+public class TicketMasterLevelAnimations : PanelAnimations, ITicketMasterLevelAnimations {
 
     public CanvasGroup levelPanel;
     public GameObject topItem;
@@ -16,7 +15,6 @@ public class TicketMasterLevelAnimations : MonoBehaviour, ITicketMasterLevelAnim
     public GameObject incorrect;
     public GameObject error;
     public Text errorText;
-    public float fadeSeconds = 0.5f;
     public float feedbackSeconds = 0.3f;
 
     public IEnumerator LevelIntro() {
@@ -64,21 +62,5 @@ public class TicketMasterLevelAnimations : MonoBehaviour, ITicketMasterLevelAnim
         feedback.transform.position = Item(position).transform.position;
         feedback.SetActive(true);
         yield return new WaitForSeconds(feedbackSeconds);
-    }
-
-    /// <summary>
-    /// Activates and fades a panel in, or fades it out; a null panel is skipped.
-    /// </summary>
-    private IEnumerator Fade(CanvasGroup panel, bool show) {
-        if (panel == null) {
-            yield break;
-        }
-
-        panel.gameObject.SetActive(true);
-        foreach (float t in LerpUtils.LerpOverTime(fadeSeconds)) {
-            panel.alpha = show ? t : 1f - t;
-            yield return null;
-        }
-        panel.alpha = show ? 1f : 0f;
     }
 }

@@ -1,18 +1,16 @@
 using System.Collections;
-using GameCommon;
 using UnityEngine;
 
 /// <summary>
 /// Title screen transitions: fades the title, credits, welcome, login and terms panels in and out.
 /// </summary>
-public class TitleLevelAnimations : MonoBehaviour, ITitleLevelAnimations {
+public class TitleLevelAnimations : PanelAnimations, ITitleLevelAnimations {
 
     public CanvasGroup titlePanel;
     public CanvasGroup creditsPanel;
     public CanvasGroup welcomePanel;
     public CanvasGroup loginPanel;
     public CanvasGroup termsPanel;
-    public float fadeSeconds = 0.5f;
 
     private bool creditsClosed;
 
@@ -56,22 +54,5 @@ public class TitleLevelAnimations : MonoBehaviour, ITitleLevelAnimations {
 
     public IEnumerator OutroOutroAnimation() {
         yield return Fade(termsPanel, false);
-    }
-
-    /// <summary>
-    /// Activates and fades a panel in, or fades it out and deactivates it; a null panel is skipped.
-    /// </summary>
-    private IEnumerator Fade(CanvasGroup panel, bool show) {
-        if (panel == null) {
-            yield break;
-        }
-
-        panel.gameObject.SetActive(true);
-        foreach (float t in LerpUtils.LerpOverTime(fadeSeconds)) {
-            panel.alpha = show ? t : 1f - t;
-            yield return null;
-        }
-        panel.alpha = show ? 1f : 0f;
-        panel.gameObject.SetActive(show);
     }
 }
