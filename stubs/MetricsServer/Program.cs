@@ -205,7 +205,7 @@ namespace MetricsServer {
 			return reply;
 		}
 
-		/// <summary>An "end" event completes its level, "gamestart" marks the game started.</summary>
+		/// <summary>An "end" event completes its level; a stored session marks the game started.</summary>
 		private static JsonData UploadSession(string gameId, Player player, JsonData req) {
 			string uploadKey = gameId + "/" + (int) req["upload_id"];
 			if (state.uploads.Contains(uploadKey)) {
@@ -216,9 +216,10 @@ namespace MetricsServer {
 				string level = Str(ev, "level");
 				if (player != null && Str(ev, "event") == "end" && level != null && !player.completed_levels.Contains(level)) {
 					player.completed_levels.Add(level);
-				} else if (player != null && Str(ev, "event") == "gamestart") {
-					player.has_started_game = true;
 				}
+			}
+			if (player != null) {
+				player.has_started_game = true;
 			}
 			Console.WriteLine("upload {0}: {1} events for {2}", uploadKey, req["events"].Count, Str(req, "player_key"));
 			SaveState();
