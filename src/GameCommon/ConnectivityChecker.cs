@@ -101,7 +101,7 @@ namespace GameCommon
 			while (itr.MoveNext()) yield return itr.Current;
 			if (dnsInfo.status == DNSResult.DoneOk) {
 				// Only the first resolved address is pinged.
-				var ping = new UnityEngine.Ping(dnsInfo.ips[0].ToString());
+				var ping = new Ping(dnsInfo.ips[0].ToString());
 				var timedOut = false;
 				while (!ping.isDone && !timedOut) {
 					yield return new WaitForSeconds(POLL_INTERVAL);
