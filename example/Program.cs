@@ -11,7 +11,8 @@ using UnityEngine.UI;
 /// </summary>
 public static class Program
 {
-    const float QuietSeconds = 1.25f;
+    /// <summary>Seconds the screen must stay unchanged before it is printed and the next command read (--quiet).</summary>
+    public static float quietSeconds = 1.25f;
     const float MaxSettleSeconds = 60f;
 
     public static int Main(string[] args)
@@ -25,6 +26,7 @@ public static class Program
                 case "--data": data = args[i + 1]; break;
                 case "--url": url = args[i + 1]; break;
                 case "--scene": scene = args[i + 1]; break;
+                case "--quiet": quietSeconds = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture); break;
                 case "--platform": Application.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[i + 1], true); break;
                 default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
             }
@@ -134,7 +136,7 @@ public static class Program
         return !EngineHost.quitRequested;
     }
 
-    /// <summary>Runs frames until the screen is unchanged for a second with no network work pending, then prints it and returns what it printed.</summary>
+    /// <summary>Runs frames until the screen is unchanged for quietSeconds with no network work pending, then prints it and returns what it printed.</summary>
     public static string Settle()
     {
         string screen = Screen(), look = Look(), first = screen;
@@ -161,7 +163,7 @@ public static class Program
                 look = nowLook;
                 quietSince = Time.time;
             }
-            else if (Time.time - quietSince >= QuietSeconds)
+            else if (Time.time - quietSince >= quietSeconds)
             {
                 break;
             }

@@ -11,6 +11,7 @@ public static class Scenes
         EngineHost.RegisterScene("TicketMasterLevel", TicketMasterLevelScene.Build);
         EngineHost.RegisterScene("StickyNotesLevel", StickyNotesLevelScene.Build);
         EngineHost.RegisterScene("AnalysisLevel", AnalysisLevelScene.Build);
+        EngineHost.RegisterScene("LevelSummary", LevelSummaryScene.Build);
         EngineHost.RegisterScene("GameSummary", GameSummaryScene.Build);
         EngineHost.RegisterScene("Dialogs", DialogsScene.Build);
     }

@@ -33,8 +33,8 @@ public static class TicketMasterLevelScene
         GameObject p = panel.gameObject;
         controller.remainingText = MakeText("Remaining", p);
         controller.topInstruction = MakeText("TopHint", p, "Top ticket: Q for an even number, P for an odd number").gameObject;
-        controller.topItem = MakeTicket("TopTicket", p, out controller.topItemText);
-        controller.bottomItem = MakeTicket("BottomTicket", p, out controller.bottomItemText);
+        controller.topItem = MakeTicket("TopTicket", "Top ticket", p, out controller.topItemText);
+        controller.bottomItem = MakeTicket("BottomTicket", "Bottom ticket", p, out controller.bottomItemText);
         controller.bottomInstruction = MakeText("BottomHint", p, "Bottom ticket: Q for a fruit, P for a vegetable").gameObject;
         controller.correct = MakeText("Correct", p, "Correct!").gameObject;
         controller.incorrect = MakeText("Incorrect", p, "Incorrect").gameObject;
@@ -110,10 +110,12 @@ public static class TicketMasterLevelScene
         animations.feedbackSeconds = 0.3f;
     }
 
-    /// <summary>A ticket: its picture is the object's Image, its number a child Text.</summary>
-    private static GameObject MakeTicket(string name, GameObject parent, out Text number)
+    /// <summary>A ticket: its picture is the object's Image; its position and number are child Texts.</summary>
+    private static GameObject MakeTicket(string name, string position, GameObject parent, out Text number)
     {
         Image picture = MakeImage(name, parent);
+        // where the ticket stands on screen, which the console cannot show otherwise
+        MakeText("Position", picture.gameObject, position);
         PictureCaption caption = picture.gameObject.AddComponent<PictureCaption>();
         caption.picture = picture;
         caption.caption = MakeText("Picture", picture.gameObject);

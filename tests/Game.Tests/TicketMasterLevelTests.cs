@@ -71,6 +71,27 @@ namespace Game.Tests {
 			}
 		}
 
+		[Fact]
+		public void WithAShortQuietTimeTheConsoleAnswersEachTicketWhileItsWindowIsOpen() {
+			using (var server = new TestServer()) {
+				TicketMasterLevelController level = StartTrials(server);
+				Program.quietSeconds = 0.1f;
+				try {
+					Assert.True(EngineHost.RunUntil(() => Shown(level)));
+					server.Play("wait 0.1");
+					// From the 30th trial on, a window is half a second.
+					for (int trial = 0; trial < 35; trial++) {
+						Assert.Matches("Correct!|Incorrect", server.Play("key Q"));
+						server.Play("wait 2.1");
+						Assert.True(Shown(level), "trial " + trial);
+					}
+					Assert.Equal("Remaining: 45", level.remainingText.text);
+				} finally {
+					Program.quietSeconds = 1.25f;
+				}
+			}
+		}
+
 		/// <summary>Loads the level, plays its intro and instructions, holds Q and P and sees the countdown.</summary>
 		private static TicketMasterLevelController StartTrials(TestServer server) {
 			string screen = server.Load("TicketMasterLevel");
