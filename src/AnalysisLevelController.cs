@@ -125,8 +125,8 @@ public class AnalysisLevelController : AptitudeGameLevel
 		{
 			// Both values are floats, so this is a real fraction between 0 and 1; as ints it would
 			// be 0 until the last image. Before any image is counted the total can be 0, which
-			// gives NaN for the progress bar.
-			imageDownloadProgress.progress = imageDownloader.currentImageBeingDownloaded / imageDownloader.totalImagesToDownload;
+			// shows as no progress.
+			imageDownloadProgress.progress = imageDownloader.totalImagesToDownload > 0 ? imageDownloader.currentImageBeingDownloaded / imageDownloader.totalImagesToDownload : 0;
 		}
 	}
 
@@ -525,7 +525,7 @@ public class AnalysisLevelController : AptitudeGameLevel
 
 		yield return StartCoroutine(
 			CoroutineUtils.WhileAny(this, 
-				AudioUtils.FadeAudioIn(audioFadeOutSec), 
+				AudioUtils.FadeAudioIn(audioFadeInSec), 
 				screenFade.FadeIn())
 		);
 

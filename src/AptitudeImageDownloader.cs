@@ -16,7 +16,7 @@ public class AptitudeImageDownloader : MonoBehaviour
     
     public Dictionary<int, byte[]> spritesDictionary;
     private readonly string IMAGE_FILE_PATH_FORMAT = Path.Combine("{0}", "{1}_{2}.png");
-    private const string WRITE_ERROR_MESSAGE = "Error writing image at: {0}, with error: ";
+    private const string WRITE_ERROR_MESSAGE = "Error writing image at: {0}, with error: {1}";
 
     //A png is generally has the first 8 bytes set with a certain value
     //This can be used to verify a file is a valid PNG, alternatively,

@@ -217,9 +217,8 @@ public class FocusGroupLevelController : PersonalityGameLevel {
     /// </summary>
     IEnumerator GameSequence() {
         IList sequenceList = JsonMapper.ToObject(sequencesJson.text);
-        // Random.value can be exactly 1, which gives index Count and throws; otherwise each
-        // sequence is equally likely.
-        int seqNum = (int)(Random.value * sequenceList.Count);
+        // Each sequence is equally likely.
+        int seqNum = Random.Range(0, sequenceList.Count);
         IList sequence = (JsonData)sequenceList[seqNum];
         int[] imageIds = new int[sequence.Count];
         for (int i = 0; i < sequence.Count; i++) {

@@ -105,8 +105,9 @@ public abstract class GameLevel : MonoBehaviour {
             } else {
                 errorMessage = String.Format(I18n._("msg", "An error has occurred (code {0}). Please contact support on {1}."), "U001", SessionInfo.instance.supportEmail);
             }
-            // The error path returns to the title, but the code below still runs after it.
+            // The error path returns to the title, and the level ends there.
             yield return StartCoroutine(DisplayErrorAndReturnToTitleScreen(errorMessage));
+            yield break;
         }
 
         SessionInfo.instance.lastSessionUploadSuccessful = sessionUploader.uploadSuccessful;

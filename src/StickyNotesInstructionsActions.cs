@@ -130,6 +130,6 @@ public class StickyNotesInstructionsActions : InstructionActions
 	{
 		StartCoroutine(HideItems());
     correctAnswerButton.SetNormal();
-    helpButton.GetComponent<Animator>().Play("Disabled");
+    helpButton.GetComponent<Animator>().Play("Normal");
 	}
 }

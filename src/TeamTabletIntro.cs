@@ -38,7 +38,7 @@ public class TeamTabletIntro : MonoBehaviour {
 		gameObjects.transform.localPosition = Vector3.zero;
 		
 		uiElements.SetActive(false);
-		foreach (UIAlphaThrob throb in uiElements.GetComponentsInChildren<UIAlphaThrob>())
+		foreach (UIAlphaThrob throb in uiElements.GetComponentsInChildren<UIAlphaThrob>(true))
 			throb.minAlpha = 0;
 
 		uiElements.SetActive(false);

@@ -388,11 +388,11 @@ public class TeamTabletLevelController : PersonalityGameLevel
             {
                 opponentChoice = (Choice)UnityEngine.Random.Range(0, 2);
             }
-            else if (opponentStrategy == OpponentStrategy.EqualShuffle)
+            else if (opponentStrategy == OpponentStrategy.EqualShuffle && opponentMoves.Count > 0)
             {
                 // Start builds numTrials/2 pairs, so an odd numTrials leaves one move short; the
-                // move taken after the last round is never used, so exactly numTrials/2*2 moves
-                // are consumed.
+                // move after the last round is never used, so with an odd numTrials none is left
+                // to take then.
                 opponentChoice = opponentMoves[0];
                 opponentMoves.RemoveAt(0);
             }

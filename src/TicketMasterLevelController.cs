@@ -283,6 +283,8 @@ public class TicketMasterLevelController : PersonalityGameLevel
    // Change the text for the next question.
    itemText.text = numGroup[currentTrial.numberType];
 
+   // clear answer, before input is expected, so a press while the symbol shows counts
+   selectedAnswer = null;
    wasLate = false;
    expectingInput = true;
    // don't show stimulus  if they responded before stimulus appeared
@@ -292,10 +294,10 @@ public class TicketMasterLevelController : PersonalityGameLevel
    var startTime = Time.time;
    // time to wait for the response
    var waitTime = 0f;
-   // From trial numIntroTrialsPerPos-1 onward, the lerp factor is clamped to 0..1. It is 0 until
-   // trialNum reaches numIntroTrialsPerPos and reaches 1 at twice that. With 15 per position,
-   // trials 14 and 15 wait 3.0s, trial 22 waits about 1.67s, and trials 30 and later wait 0.5s.
-   if(trialNum >= numIntroTrialsPerPos-1){
+   // From trial numIntroTrialsPerPos onward, the lerp factor is clamped to 0..1. It is 0 at
+   // trialNum numIntroTrialsPerPos and reaches 1 at twice that. With 15 per position, trial 14
+   // waits about 0.67s, trial 15 waits 3.0s, trial 22 about 1.83s, and trials 30 and later 0.5s.
+   if(trialNum >= numIntroTrialsPerPos){
     // if it's past all the intro trials now - start fixed response period
     waitTime = Mathf.Lerp(maxIntroWaitTime, trialWaitTime, ((float)trialNum-numIntroTrialsPerPos)/numIntroTrialsPerPos);
    }
@@ -303,8 +305,6 @@ public class TicketMasterLevelController : PersonalityGameLevel
     // if it's still intro trials - start with a very slow wait time and linearly approach the trialWaitTime
     waitTime = Mathf.Lerp(maxIntroWaitTime, trialWaitTime, (float)trialNum/numIntroTrialsPerPos);
    }
-   // clear answer
-   selectedAnswer = null;
    // Wait for answer, which is set by button listener (AnswerSelected)
    while (!selectedAnswer.HasValue)
    {

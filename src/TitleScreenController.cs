@@ -362,6 +362,8 @@ public class TitleScreenController : MonoBehaviour
 
             // get pin hash
             string pin = null;
+            // A username from an earlier attempt is not taken for deep-link credentials below.
+            inputPlayerKey = null;
 
             deepLinkObject = GameObject.Find("DeepLinkCredentials");
 
@@ -808,9 +810,9 @@ public class TitleScreenController : MonoBehaviour
         // log show term and conditions event
         SCAPI.LogBoth("show_terms_and_conditions");
 
-            yield return StartCoroutine(termsDialog.DisplayChoice(resultCallback, termsContent.text));
-
         termsDialog.gameObject.SetActive(true);
+
+            yield return StartCoroutine(termsDialog.DisplayChoice(resultCallback, termsContent.text));
 
         // log dismiss terms and conditions event
         SCAPI.LogBoth("dismiss_terms_and_conditions");

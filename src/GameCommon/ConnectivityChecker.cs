@@ -92,8 +92,8 @@ namespace GameCommon
 		{
 			var dnsInfo = new DNSResolutionInfo(DNSResult.DoneFailed, null);
 			long pingTripTime = 0;
-			// -1 is not an IPStatus member. It is what gets reported when DNS failed and no ping
-			// was sent.
+			// -1 is what gets reported when DNS failed and no ping was sent, or the ping got no
+			// reply.
 			IPStatus pingReplyStatus = (IPStatus)(-1);
 			var stopwatch = new Stopwatch();
 			stopwatch.Start();
@@ -112,7 +112,7 @@ namespace GameCommon
 						timedOut = true;
 					}
 				}
-				if (!timedOut) {
+				if (!timedOut && ping.time >= 0) {
 					pingReplyStatus = IPStatus.Success; // Time == -1 on failed ping, so _always_ returns -1 in the editor
 				}
 				pingTripTime = ping.time;

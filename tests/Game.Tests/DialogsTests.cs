@@ -23,6 +23,14 @@ namespace Game.Tests {
 					"InputDialog: Ann", "BinaryChoiceDialog: 1", "OptionSpinnerDialog: red",
 					"PressKeysToContinueDialog: continued", "YesNoDialog: no", "MessageDialog: OK",
 				}, server.logs.FindAll(line => line.Contains("Dialog: ")));
+
+				// Shown again, it takes a new choice and its confirm button works.
+				var example = UnityEngine.Object.FindObjectOfType<DialogsExample>();
+				int? side = null;
+				example.StartCoroutine(example.binaryChoiceDialog.DisplayChoice(answer => side = answer));
+				Assert.DoesNotContain("Confirm", server.Play("wait 1"));
+				server.Play("click Tea", "click Confirm");
+				Assert.Equal(0, side);
 			}
 		}
 	}

@@ -40,6 +40,7 @@ namespace Game.Tests {
 				Assert.True(GameObject.Find("Timer").GetComponent<UIAnimateGraphicColor>().enabled);
 				string screen = server.Play(Tutorial.Take(2).ToArray());
 				Assert.False(GameObject.Find("Timer").GetComponent<UIAnimateGraphicColor>().enabled);
+				Assert.Equal("Normal", GameObject.Find("Help").GetComponent<Animator>().lastPlayedState);
 				Assert.Contains("Question 1/10", screen);
 				Assert.Matches(@"\n09:5\d\n", Last(screen));
 

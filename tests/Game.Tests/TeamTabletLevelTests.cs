@@ -58,29 +58,32 @@ namespace Game.Tests {
 		}
 
 		[Theory]
-		[InlineData(Strategy.Random)]
-		[InlineData(Strategy.EqualShuffle)]
-		public void OtherStrategiesIgnoreThePlayersPrice(Strategy strategy) {
+		[InlineData(Strategy.Random, 4)]
+		[InlineData(Strategy.EqualShuffle, 4)]
+		[InlineData(Strategy.EqualShuffle, 3)]
+		public void OtherStrategiesIgnoreThePlayersPrice(Strategy strategy, int trials) {
 			using (var server = new TestServer()) {
 				UnityEngine.Random.InitState(1);
 				EngineHost.LoadScene("TeamTabletLevel");
 				var level = GameObject.Find("TeamTabletLevel").GetComponent<TeamTabletLevelController>();
 				level.opponentStrategy = strategy;
-				level.numTrials = 4;
+				level.numTrials = trials;
 				server.Play("wait 0", "click Next", "click Next");
 				string rounds = "";
-				for (int round = 1; round <= 4; round++) {
+				for (int round = 1; round <= trials; round++) {
 					rounds += Round(server, "Low", round > 1);
 				}
 
-				// Round 1 mirrors the player's Low; EqualShuffle's 2 Low + 2 High leave a High in rounds 2-4.
+				// Round 1 mirrors the player's Low; EqualShuffle's Low and High pairs leave a High in the later rounds.
 				string[] opponent = Regex.Matches(rounds, "Team Jupiter (also )?set a (low|high)").Select(m => m.Groups[2].Value).ToArray();
-				Assert.Equal(4, opponent.Length);
+				Assert.Equal(trials, opponent.Length);
 				Assert.Equal("low", opponent[0]);
 				Assert.Contains("high", opponent.Skip(1));
 				if (strategy == Strategy.EqualShuffle) {
 					Assert.Contains("low", opponent.Skip(1));
 				}
+				Assert.Contains("== LevelSummary", server.Play("click OK"));
+				Assert.DoesNotContain(server.logs, line => line.StartsWith("error: "));
 			}
 		}
 	}

@@ -68,6 +68,11 @@ namespace Game.Tests {
 				Assert.False(Shown(level));
 				Assert.Equal(new[] { "correct", "incorrect", "missed", "correct", "early" },
 					api.currentSessionData.sessionEvents.Select(e => e.eventType).Where(results.Contains));
+
+				// A press on the frame the ticket shows counts.
+				Next(level);
+				Answer(level, true, 0);
+				Assert.True(EngineHost.RunUntil(() => level.correct.activeSelf));
 			}
 		}
 
@@ -115,12 +120,12 @@ namespace Game.Tests {
 		}
 
 		/// <summary>
-		/// Waits for the ticket and for its answer window (which opens two frames after it shows),
-		/// then presses Q or P: the right key for the shown number (top) or picture (bottom), or the wrong one.
+		/// Waits for the ticket and some frames more, then presses Q or P: the right key for the shown
+		/// number (top) or picture (bottom), or the wrong one.
 		/// </summary>
-		private static void Answer(TicketMasterLevelController level, bool right) {
+		private static void Answer(TicketMasterLevelController level, bool right, int frames = 3) {
 			Assert.True(EngineHost.RunUntil(() => Shown(level)));
-			EngineHost.RunFrames(3);
+			EngineHost.RunFrames(frames);
 			bool yes = level.topItem.activeSelf ? level.numberGroupA.Contains(level.topItemText.text)
 				: level.imageGroupA.Contains(level.bottomItem.GetComponent<Image>().sprite);
 			EngineHost.PressKeys(yes == right ? KeyCode.Q : KeyCode.P);

@@ -80,6 +80,9 @@ namespace Game.Tests {
 			using (var server = new TestServer()) {
 				Assert.Contains("You have already played this game!", LogIn(server, "doneplayer"));
 				Assert.False(LoginSaved());
+				// Another name can be typed, and is the one sent.
+				Assert.Contains("<Username: doneplayer>", server.Play("click OK"));
+				Assert.Contains("Do you accept these terms?", server.Play("type Username newplayer", "click Submit"));
 			}
 		}
 

@@ -66,6 +66,10 @@ namespace GameCommon.Dialogs
 			onLeftButton = onLeftButtonDelegate;
 			onRightButton = onRightButtonDelegate;
 			gameObject.SetActive(true);
+			// An earlier showing's choice and its disabled confirm button are cleared.
+			response = null;
+			confirmButton.interactable = true;
+			confirmButton.gameObject.SetActive(false);
 
 			messageText.text = message ?? defaultMessage;
 			confirmButtonText.text = buttonLabel ?? defaultButtonLabel;
