@@ -24,10 +24,6 @@ public class DialogsExample : MonoBehaviour
     {
         yield return StartCoroutine(inputDialog.DisplayInput(
             (string name) => Debug.Log("InputDialog: " + name)));
-        // Awake reads the confirm button's label, so that button is active until the dialog has
-        // woken; then it hides until a side is picked.
-        binaryChoiceDialog.gameObject.SetActive(true);
-        binaryChoiceDialog.confirmButton.gameObject.SetActive(false);
         yield return StartCoroutine(binaryChoiceDialog.DisplayChoice(
             (int side) => Debug.Log("BinaryChoiceDialog: " + side)));
         var colours = new List<KeyValuePair<string, string>> {
