@@ -108,8 +108,8 @@ namespace GameCommon.Dialogs {
 				return;
 			}
 
-			int nextIndex = this.WrapOptionIndex((this.selectedIndex - 1));
-			this.spinnerPosition = this.OptionIndexToPosition(nextIndex, 0.4f);
+			int previousIndex = this.WrapOptionIndex((this.selectedIndex - 1));
+			this.spinnerPosition = this.OptionIndexToPosition(previousIndex, 0.4f);
 			this.UpdateDisplay();
 		}
 
@@ -156,7 +156,7 @@ namespace GameCommon.Dialogs {
 					Vector2 pointerOffset = (currentPointerPosition - this.drag.pointerStart);
 					// Dragging the pointer by one option's size moves the spinner by exactly one
 					// option.
-					this.spinnerPosition = (this.drag.spinnerStart + (this.RelevantAxis(pointerOffset) / this.RelevantAxis((Vector2)this.UnscaledSize(this.optionTemplate))));
+					this.spinnerPosition = (this.drag.spinnerStart + (this.RelevantAxis(pointerOffset) / this.RelevantAxis(this.UnscaledSize(this.optionTemplate))));
 					this.UpdateDisplay();
 				}
 			}
@@ -168,11 +168,11 @@ namespace GameCommon.Dialogs {
 				this.UpdateDisplay();
 			}
 			else {
-				float[] drawOpInfo = this.PositionToOptionIndexAndOffset(this.spinnerPosition);
-				if ((Mathf.Abs(drawOpInfo[1]) > 1e-2f)) {
+				float[] indexAndOffset = this.PositionToOptionIndexAndOffset(this.spinnerPosition);
+				if ((Mathf.Abs(indexAndOffset[1]) > 1e-2f)) {
 					// Passing the current position as closestTo picks the nearby copy of the
 					// target, so recentring does not jump across the wrap.
-					this.spinnerPosition = Mathf.MoveTowards(this.spinnerPosition, this.OptionIndexToPosition(((int)(drawOpInfo[0])), 0, closestTo: this.spinnerPosition), (this.recentreSpeed * Time.deltaTime));
+					this.spinnerPosition = Mathf.MoveTowards(this.spinnerPosition, this.OptionIndexToPosition(((int)(indexAndOffset[0])), 0, closestTo: this.spinnerPosition), (this.recentreSpeed * Time.deltaTime));
 					this.UpdateDisplay();
 				}
 			}
@@ -195,9 +195,9 @@ namespace GameCommon.Dialogs {
 
 		private Vector2 DragVelocity(Drag drag) {
 			if (drag.touchId != null) {
-				Touch? nullable = this.FindTouch(drag.touchId.Value);
-				if ((nullable != null) && (nullable.Value.deltaTime > 0f)) {
-					return (nullable.Value.deltaPosition / nullable.Value.deltaTime);
+				Touch? touch = this.FindTouch(drag.touchId.Value);
+				if ((touch != null) && (touch.Value.deltaTime > 0f)) {
+					return (touch.Value.deltaPosition / touch.Value.deltaTime);
 				}
 			}
 
@@ -244,11 +244,11 @@ namespace GameCommon.Dialogs {
 		}
 
 		private void UpdateDisplay() {
-			int drawOpValue = this.selectedIndex;
+			int centreIndex = this.selectedIndex;
 			foreach (KeyValuePair<int, Text> entry in this.displayRefs) {
 				// Each child shows the option at selected index plus its key, so the centre child
 				// (key 0) shows the selection.
-				entry.Value.text = this.currentOptionDefs[this.WrapOptionIndex((drawOpValue + entry.Key))].label;
+				entry.Value.text = this.currentOptionDefs[this.WrapOptionIndex((centreIndex + entry.Key))].label;
 			}
 
 			float screenOffset = this.PositionToOptionOffset(this.spinnerPosition);
@@ -263,7 +263,7 @@ namespace GameCommon.Dialogs {
 			// An odd count gives a centre child plus equal margins. For example, a 300 viewport
 			// with 80 options gives ceil(3.75)+1 = 5, keys -2..2, and 240/80 gives 4, which is
 			// bumped to 5.
-			int nChildren = (((int)(Mathf.CeilToInt((this.RelevantAxis(this.viewport.sizeDelta) / this.RelevantAxis(this.optionTemplate.sizeDelta))))) + 1);
+			int nChildren = (Mathf.CeilToInt((this.RelevantAxis(this.viewport.sizeDelta) / this.RelevantAxis(this.optionTemplate.sizeDelta))) + 1);
 			nChildren += ((1 - (nChildren % 2)));
 			int nChildrenHalf = (nChildren / 2);
 			this.displayRefs.Clear();
@@ -293,7 +293,7 @@ namespace GameCommon.Dialogs {
 				offsetPosition = (LerpUtils.CubicOutIn((offsetPosition + 0.5f)) - 0.5f);
 			}
 
-			float wrappedIndex = (float)(this.WrapOptionIndex(((int)(snappedPosition))));
+			float wrappedIndex = this.WrapOptionIndex(((int)(snappedPosition)));
 			return new float[] {
 				wrappedIndex,
 				offsetPosition,
@@ -310,9 +310,9 @@ namespace GameCommon.Dialogs {
 
 		private float OptionIndexToPosition(int index, float offset = 0, float closestTo = 0) {
 			// closestTo decides which wrapped copy of the index's position is returned.
-			float[] drawOpInfo = this.PositionToOptionIndexAndOffset(closestTo);
-			float indexOffset = MathUtils.ModularOffset(drawOpInfo[0], index, this.currentOptionDefs.Count);
-			return ((closestTo - drawOpInfo[1]) + indexOffset + offset);
+			float[] indexAndOffset = this.PositionToOptionIndexAndOffset(closestTo);
+			float indexOffset = MathUtils.ModularOffset(indexAndOffset[0], index, this.currentOptionDefs.Count);
+			return ((closestTo - indexAndOffset[1]) + indexOffset + offset);
 		}
 
 		private float RelevantAxis(Vector2 vector) {

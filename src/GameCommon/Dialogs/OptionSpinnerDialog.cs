@@ -76,9 +76,9 @@ namespace GameCommon.Dialogs {
 				this.okButton.interactable = true;
 				this.spinner.interactable = true;
 				this.okPressed = false;
-				yield return new WaitUntil((Func<bool>)(() => {
+				yield return new WaitUntil(() => {
 					return this.okPressed;
-				}));
+				});
 				this.okButton.interactable = false;
 				this.spinner.interactable = false;
 				if ((this.confirmDialog != null)) {
@@ -89,9 +89,9 @@ namespace GameCommon.Dialogs {
 
 					// confirmMessage gets the label as {0} and the emphasis colour in hex as {1}.
 					string showMessage = ((this.confirmMessage == null) ? null : string.Format(this.confirmMessage, this.spinner.optionDefs[this.spinner.selectedIndex].label, ColourUtils.ColourToHex(this.messageEmphasisColour)));
-					yield return base.StartCoroutine(this.confirmDialog.DisplayChoice((Action<bool>)((bool c) => {
+					yield return base.StartCoroutine(this.confirmDialog.DisplayChoice((bool c) => {
 						confirmed = c;
-					}), message = showMessage));
+					}, message: showMessage));
 				}
 				else {
 					confirmed = true;
