@@ -171,7 +171,7 @@ public class StickyNotesLevelController : AptitudeGameLevel
 	/// <summary>
 	/// The title screen returner, in case an error message needs to be displayed
 	/// </summary>
-  	private static TitleScreenReturner tx;
+  	private static TitleScreenReturner titleScreenReturner;
   
 	/// <summary>
 	/// Start this instance.

@@ -94,7 +94,7 @@ public class TicketMasterLevelController : PersonalityGameLevel
  private bool wasEarly;
  private bool wasLate;
  private bool expectingInput;
- private int currentTrialNum;
+ private int trialsLeft;
  private TicketMasterTrial.Position current_position;
  private ITicketMasterLevelAnimations levelAnimations;
  #endregion
@@ -103,7 +103,7 @@ public class TicketMasterLevelController : PersonalityGameLevel
  /// Builds the whole trial order. The arguments are top intro count, bottom intro count, mixed
  /// trials that are not switch runs, and a map from run length to how many runs of that length.
  /// </summary>
- public delegate List<TicketMasterTrial> TrialListFactory(int numTopIntroTrials, int numBottomIntroTrials, int numMainSwitchTrials, IDictionary<int, int> mainSwitchTrialRuns);
+ public delegate List<TicketMasterTrial> TrialListFactory(int numTopIntroTrials, int numBottomIntroTrials, int numMainRepeatTrials, IDictionary<int, int> mainSwitchTrialRuns);
  public TrialListFactory trialListFactory = new TicketMasterTrialsFactory().Generate;
 
  /// <summary>
@@ -247,7 +247,7 @@ public class TicketMasterLevelController : PersonalityGameLevel
    var currentTrial = trials[trialNum];
    // This is the count of trials left including the current one. ButtonMashCheck subtracts one
    // from it when a press comes too early.
-   currentTrialNum = trials.Count - trialNum;
+   trialsLeft = trials.Count - trialNum;
 
    // Position hints show only until the position has changed hideInstructionsAfterSwitches times.
    // The count is taken before this trial's own switch is added.
@@ -415,7 +415,7 @@ public class TicketMasterLevelController : PersonalityGameLevel
    audioManager.Play(slowSound);
    // The remaining count shown drops as if this trial were finished, since it will be scored
    // EARLY.
-   UpdateRemainingText(currentTrialNum - 1);
+   UpdateRemainingText(trialsLeft - 1);
    return true;
   }
   return false;
@@ -494,7 +494,7 @@ public List<TicketMasterTrial> Generate(int numTopIntroTrials, int numBottomIntr
    throw new ArgumentOutOfRangeException("numMainRepeatTrials", numMainRepeatTrials, "Must be >= 0");
 
 
-  int numMainSwitchTrials = 0;
+  int numMainSwitchRuns = 0;
   // validate
   foreach (var pair in mainSwitchTrialRuns)
   {
@@ -504,15 +504,15 @@ public List<TicketMasterTrial> Generate(int numTopIntroTrials, int numBottomIntr
     throw new ArgumentOutOfRangeException("mainSwitchTrialRuns", "Run quantities must be >= 1");
    // This totals the number of runs, not the trials inside them. It is compared with the repeat
    // count below.
-   numMainSwitchTrials += pair.Value;
+   numMainSwitchRuns += pair.Value;
   }
 
-  if (numMainSwitchTrials == 0)
+  if (numMainSwitchRuns == 0)
    throw new ArgumentOutOfRangeException("mainSwitchTrialRuns", "Num main switch trials must be >= 1");
 
   // Every gap before a run needs at least one repeat trial, so there must be at least as many
   // repeats as runs.
-  if (numMainRepeatTrials < numMainSwitchTrials)
+  if (numMainRepeatTrials < numMainSwitchRuns)
    throw new ArgumentOutOfRangeException("numMainRepeatTrials", numMainRepeatTrials, "Must be >= total switch trial runs");
 
 

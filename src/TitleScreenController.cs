@@ -290,7 +290,7 @@ public class TitleScreenController : MonoBehaviour
         // The upload retry loop compares uploadSuccessful against this flag, so a failed upload
         // shows an error and retries until it succeeds; there is no way to skip past a failing
         // upload.
-        bool hp = true;
+        bool success = true;
 
         // The loop never exits by itself. It ends only when a scene load replaces this scene or
         // when an exception escapes to TitleSequence.
@@ -324,7 +324,7 @@ public class TitleScreenController : MonoBehaviour
                     {
                         yield return StartCoroutine(sessionUploader.UploadSavedSessions());
 
-                        if (sessionUploader.uploadSuccessful != hp)
+                        if (sessionUploader.uploadSuccessful != success)
                         {
                             string message = null;
 
@@ -342,7 +342,7 @@ public class TitleScreenController : MonoBehaviour
 
                         // Keeps retrying the same uploader after the error dialog is dismissed; a
                         // connectivity failure therefore loops until the connection returns.
-                        shouldRetry = sessionUploader.uploadSuccessful != hp;
+                        shouldRetry = sessionUploader.uploadSuccessful != success;
                     } while (shouldRetry);
 
                     loginInputBox.waitText.enabled = false;
@@ -768,10 +768,10 @@ public class TitleScreenController : MonoBehaviour
         mins += 5f; // 5 mins intro
         // Math.Round uses banker's rounding, so a quotient of exactly x.5 rounds to the even
         // neighbour, e.g. 12.5 minutes gives 2.5, which rounds to 2 and yields 10.
-        int q = (int)(System.Math.Round(mins / 5f) * 5);
+        int roundedMins = (int)(System.Math.Round(mins / 5f) * 5);
 
         // A range below zero is impossible because both ends are clamped.
-        return new int[] { Mathf.Max(q - 5, 5), Mathf.Max(q + 5, 10) };
+        return new int[] { Mathf.Max(roundedMins - 5, 5), Mathf.Max(roundedMins + 5, 10) };
     }
 
     private IEnumerator ShowInstructions()
