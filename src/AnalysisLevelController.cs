@@ -26,7 +26,7 @@ public class AnalysisLevelController : AptitudeGameLevel
 	private const float DIM_AMOUNT = 0.5f;
 	public AnalysisExampleQuestion[] practiceQuestions;
 
-	private static TitleScreenReturner sh;
+	private static TitleScreenReturner titleScreenReturner;
 
 	[Header("Object References")]
 	public Image chartImage;
@@ -241,26 +241,23 @@ public class AnalysisLevelController : AptitudeGameLevel
 			imageTexture = new Texture2D(0, 0, format, false);
 		}
 		
-		var loadImageResult = imageTexture.LoadImage(responseBytes);
-
 		// LoadImage returns false for bytes it cannot decode; ItemIn catches this
 		// ArgumentException and shows the L102 error.
-		if (!loadImageResult)
+		if (!imageTexture.LoadImage(responseBytes))
 		{
 			throw new ArgumentException("Image couldn't be loaded to texture");
 		}
 			
 		var imageSprite = Sprite.Create(imageTexture, new Rect(0, 0, imageTexture.width, imageTexture.height), new Vector2(0, 0));
 
-		// Despite the name, this is width divided by height. A 1000x356 image gives 2.81 and
+		// This is width divided by height. A 1000x356 image gives 2.81 and
 		// passes; a chart more than 0.1 off is still shown, only logged.
-		var heightWidthRatio = Math.Round(imageSprite.bounds.size.x / imageSprite.bounds.size.y, 2);
-		var difference = Math.Abs(heightWidthRatio - targetImageRatio);
+		var widthHeightRatio = Math.Round(imageSprite.bounds.size.x / imageSprite.bounds.size.y, 2);
+		var difference = Math.Abs(widthHeightRatio - targetImageRatio);
 		if (difference > 0.1)
 		{
-			var im = new ArgumentException(
-				$"Image failed to load, due to it being the incorrect proportions, x: {imageSprite.bounds.size.x * 100}, y: {imageSprite.bounds.size.y * 100}");
-			Debug.LogException(im);
+			Debug.LogException(new ArgumentException(
+				$"Image failed to load, due to it being the incorrect proportions, x: {imageSprite.bounds.size.x * 100}, y: {imageSprite.bounds.size.y * 100}"));
 		}
 
 		chartImage.sprite = imageSprite;
@@ -570,7 +567,7 @@ public class AnalysisLevelController : AptitudeGameLevel
 					UpdateItemNumberText(practiceNum, practiceQuestions.Length);
 					// The first practice item skips the fade-out because Sequence cleared the
 					// chart and set its alpha to 0.
-					yield return StartCoroutine(ItemIn(practiceQuestion.item, practiceQuestion.chartImage, practiceNum == 0 ? false : true));
+					yield return StartCoroutine(ItemIn(practiceQuestion.item, practiceQuestion.chartImage, practiceNum != 0));
 					api.Log("practice_item", this.levelId);
 					AllowInputByDefault();
 					

@@ -85,17 +85,17 @@ public class AptitudeImageDownloader : MonoBehaviour
     private void InitialiseProgress(Dictionary<int, NumericalReasoningChart> precursoryItems)
     {
         // Counts distinct stemIds so the total matches the number of images actually loaded.
-        var hashSetCheckPrevents = new HashSet<int>();
+        var distinctStemIds = new HashSet<int>();
 
         totalImagesToDownload = 0;
         currentImageBeingDownloaded = 0;
         
         foreach(var item in precursoryItems)
         {
-            hashSetCheckPrevents.Add(item.Value.stemId);
+            distinctStemIds.Add(item.Value.stemId);
         }
 
-        totalImagesToDownload = hashSetCheckPrevents.Count;
+        totalImagesToDownload = distinctStemIds.Count;
     }
 
     private static bool AreBytesValidPNG(byte[] bytes = null)
@@ -120,11 +120,9 @@ public class AptitudeImageDownloader : MonoBehaviour
     [CanBeNull]
     private byte[] GetFileIfAlreadyExists(string filePath)
     {
-        var fileExists = File.Exists(filePath);
-        if (fileExists)
+        if (File.Exists(filePath))
         {
-            var file = File.ReadAllBytes(filePath);
-            return file;
+            return File.ReadAllBytes(filePath);
         }
 
         return null;
