@@ -175,7 +175,7 @@ public class FocusGroupLevelController : PersonalityGameLevel {
         Vector2 buttonSize = emotionButtons.values[0].gameObject.GetComponent<RectTransform>().rect.size;
 
         // Allowed button shift boundaries within parent element
-        Vector2 buttonShiftRange = (Vector2) buttonShiftBounds.rect.size - buttonSize;
+        Vector2 buttonShiftRange = buttonShiftBounds.rect.size - buttonSize;
 
         // Place the buttons
         foreach (Emotion emotion in shuffledEmotions.Keys) {

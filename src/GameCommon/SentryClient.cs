@@ -342,8 +342,7 @@ namespace GameCommon {
 		}
 
 		private string UnixToIsoDate(double timestamp) {
-			DateTime date = UNIX_EPOCH;
-			date = date.AddSeconds(timestamp).ToLocalTime();
+			DateTime date = UNIX_EPOCH.AddSeconds(timestamp).ToLocalTime();
 			return date.ToString("o");
 		}
 		

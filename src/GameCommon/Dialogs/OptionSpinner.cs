@@ -149,7 +149,7 @@ namespace GameCommon.Dialogs {
 
 		public void Update() {
 			if ((this.drag != null)) {
-				if ((this.interactable == true)) {
+				if (this.interactable) {
 					Vector2 currentPointerPosition = this.PointerPosition(this.drag.touchId);
 					this.drag.pointerVelocity = this.DragVelocity(this.drag);
 					this.drag.pointerPrevious = currentPointerPosition;

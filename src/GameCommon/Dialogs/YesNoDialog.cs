@@ -56,7 +56,7 @@ namespace GameCommon.Dialogs {
 			this.noButton.interactable = true;
 			// Reset after the show animation, so earlier clicks are ignored. If two presses land
 			// before the poll, the later one wins.
-			this.response = default(bool?);
+			this.response = null;
 			while ((this.response == null)) {
 				yield return new WaitForFixedUpdate();
 			}
